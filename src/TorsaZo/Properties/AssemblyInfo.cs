@@ -1,0 +1,3 @@
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+
+[assembly: BootstrapperApplication(typeof(TorsaZo.MelsaLia))]
