@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using BootstrapperUX.Models;
+using TorsaZo.Models;
 
 namespace MelsaLia.Models
 {
@@ -13,12 +15,12 @@ namespace MelsaLia.Models
 	}
     public class MupSettings
     {
-		private TorsaZo.Models.TorritixUWDInstallBundle m_model;
+		private TorritixUWDInstallBundle m_model;
         private XmlDocument m_xmlDoc;
         private XmlNamespaceManager m_xmlnsManager;
 		public List<MupRegistryKey> MupRegistryKeys;
 
-        public MupSettings(TorsaZo.Models.TorritixUWDInstallBundle model)
+        public MupSettings(TorritixUWDInstallBundle model)
 		{
             m_model = model;
 			MupRegistryKeys = new List<MupRegistryKey>();
@@ -35,7 +37,7 @@ namespace MelsaLia.Models
             }
             catch (Exception ex)
             {
-                BootstrapperUX.Models.Log.Error(ex);
+                Log.Error(ex);
                 m_model.ResultMessage = m_model.GetLocalizedString("Error_1603");
                 return false;
             }

@@ -3,6 +3,7 @@ using BootstrapperUX.Models.InstallerHandlers;
 using System;
 using System.IO;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using TorsaZo.Models;
 
 namespace MelsaLia.Models
 {
@@ -15,7 +16,7 @@ namespace MelsaLia.Models
         public const string TORRITIX_DISPLAYNAME = "TorritixDisplayName";
         public const string TORRITIX_DISPLAYNAME_VALUE = "TorritixDisplayNameValue";
 
-        public TorritixInstallPlan(TorsaZo.Models.TorritixUWDInstallBundle model)
+        public TorritixInstallPlan(TorritixUWDInstallBundle model)
             : base(model)
         {
         }
@@ -46,7 +47,7 @@ namespace MelsaLia.Models
         {
             try
             {
-		        foreach (MupRegistryKey key in ((TorsaZo.Models.TorritixUWDInstallBundle)m_model).MupSettings.MupRegistryKeys)
+		        foreach (MupRegistryKey key in ((TorritixUWDInstallBundle)m_model).MupSettings.MupRegistryKeys)
 		        {
 			        if (!key.Name.Contains("HKEY_LOCAL_MACHINE"))
 			        {
@@ -62,9 +63,9 @@ namespace MelsaLia.Models
 					key.Name = key.Name.TrimEnd(new char[] { '\\' });
 					key.DisplayName = key.DisplayName.TrimEnd(new char[] { '\\' });
 
-					string RegKey = System.IO.Path.GetDirectoryName(key.Name.Replace("HKEY_LOCAL_MACHINE\\", ""));
-					string Name = System.IO.Path.GetFileName(key.Name);
-					string DisplayName = System.IO.Path.GetFileName(key.DisplayName);
+					string RegKey = Path.GetDirectoryName(key.Name.Replace("HKEY_LOCAL_MACHINE\\", ""));
+					string Name = Path.GetFileName(key.Name);
+					string DisplayName = Path.GetFileName(key.DisplayName);
 
 					m_model.Engine.StringVariables[TORRITIX_REG_KEY] = RegKey;
 					m_model.Engine.StringVariables[TORRITIX_NAME] = Name;

@@ -4,13 +4,14 @@ using System;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 using System.IO;
+using TorsaZo.Models;
 
 namespace MelsaLia.Models.InstallerEventHandlers
 {
     public class TorritixInstallApply : InstallApply
     {
 
-        public TorritixInstallApply(TorsaZo.Models.TorritixUWDInstallBundle model)
+        public TorritixInstallApply(TorritixUWDInstallBundle model)
             : base(model)
         {
         }
@@ -22,7 +23,7 @@ namespace MelsaLia.Models.InstallerEventHandlers
                 try
 		        {
 
-                    TorsaZo.Models.TorritixUWDInstallBundle TorritixModel = m_model as TorsaZo.Models.TorritixUWDInstallBundle;
+                    TorritixUWDInstallBundle TorritixModel = m_model as TorritixUWDInstallBundle;
 
 			        foreach (MupRegistryKey key in TorritixModel.MupSettings.MupRegistryKeys)
 			        {
@@ -40,13 +41,13 @@ namespace MelsaLia.Models.InstallerEventHandlers
 						key.Name = key.Name.TrimEnd(new char[] { '\\' });
 						key.DisplayName = key.DisplayName.TrimEnd(new char[] { '\\' });
 
-						string RegKey = System.IO.Path.GetDirectoryName(key.Name.Replace("HKEY_LOCAL_MACHINE\\", ""));
-						string Name = System.IO.Path.GetFileName(key.Name);
+						string RegKey = Path.GetDirectoryName(key.Name.Replace("HKEY_LOCAL_MACHINE\\", ""));
+						string Name = Path.GetFileName(key.Name);
 
-						string DisplayRegKey = System.IO.Path.GetDirectoryName(key.DisplayName.Replace("HKEY_LOCAL_MACHINE\\", ""));
-						string DisplayName = System.IO.Path.GetFileName(key.DisplayName);
+						string DisplayRegKey = Path.GetDirectoryName(key.DisplayName.Replace("HKEY_LOCAL_MACHINE\\", ""));
+						string DisplayName = Path.GetFileName(key.DisplayName);
 
-						if (TorritixModel.InstallAction == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LaunchAction.Uninstall)
+						if (TorritixModel.InstallAction == LaunchAction.Uninstall)
 						{
 							if (!InvokeRegistry.RegistryDeleteKey(RegKey))
 							{

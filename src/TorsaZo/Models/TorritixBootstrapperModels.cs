@@ -1,5 +1,6 @@
 using CommonUtils.OsCommandLine;
 using MelsaLia.Models;
+using MelsaLia.Models.InstallerEventHandlers;
 using System;
 using System.Runtime.InteropServices;
 using System.IO;
@@ -22,7 +23,7 @@ namespace TorsaZo.Models
             : base(bootstrapper, cmdParser)
         {
             m_installEventHandlers["InstallPlan"] = new TorritixInstallPlan(this);
-            m_installEventHandlers["InstallApply"] = new global::MelsaLia.Models.InstallerEventHandlers.TorritixInstallApply(this);
+            m_installEventHandlers["InstallApply"] = new TorritixInstallApply(this);
         }
 
         private bool PreInstallHookValidation()
