@@ -28,11 +28,11 @@ namespace MelsaLia.Models
             if (packageId == "Pre_Install")
             {
                 Engine.Variables<string> vars = m_model.Engine.StringVariables;
-                string varName = packageId + "_" + "InstallCommand";
-                vars[varName] = vars[varName] + " -a " + "\"" + m_model.BundlePaths.MupPath + "\"";
+                string varName = packageId + "_InstallCommand";
+                vars[varName] = vars[varName] + " -a \"" + m_model.BundlePaths.MupPath + "\"";
                 return state;
             }
-            else if (packageId == "TorritixRegistryManager")
+            else if (packageId == TorritixUWDInstallBundle.TORRITIX_REGISTRY_MANAGER_PACKAGE)
             {
                 PlanTorritixRegistryManager();
                 return state;
@@ -60,8 +60,8 @@ namespace MelsaLia.Models
 				        break;
 			        }
 
-					key.Name = key.Name.TrimEnd(new char[] { '\\' });
-					key.DisplayName = key.DisplayName.TrimEnd(new char[] { '\\' });
+					key.Name = key.Name.TrimEnd('\\');
+					key.DisplayName = key.DisplayName.TrimEnd('\\');
 
 					string RegKey = Path.GetDirectoryName(key.Name.Replace("HKEY_LOCAL_MACHINE\\", ""));
 					string Name = Path.GetFileName(key.Name);
@@ -83,7 +83,6 @@ namespace MelsaLia.Models
                 m_model.ReturnCode = ReturnCode.FAILED;
 
             }
-            return;
         }
     }
 }

@@ -38,8 +38,8 @@ namespace MelsaLia.Models.InstallerEventHandlers
 					        break;
 				        }
 
-						key.Name = key.Name.TrimEnd(new char[] { '\\' });
-						key.DisplayName = key.DisplayName.TrimEnd(new char[] { '\\' });
+						key.Name = key.Name.TrimEnd('\\');
+						key.DisplayName = key.DisplayName.TrimEnd('\\');
 
 						string RegKey = Path.GetDirectoryName(key.Name.Replace("HKEY_LOCAL_MACHINE\\", ""));
 						string Name = Path.GetFileName(key.Name);

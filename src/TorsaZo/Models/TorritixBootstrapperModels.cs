@@ -145,7 +145,7 @@ namespace TorsaZo.Models
             try
             {
                 MupSettings = new MupSettings(this);
-                if (MupSettings.ParseMup(BundlePaths.MupPath) == false)
+                if (!MupSettings.ParseMup(BundlePaths.MupPath))
                 {
                     Result = InstallBundleResult.EXIT_APP;
                     ReturnCode = ReturnCode.FAILED;
