@@ -1,12 +1,11 @@
-using BootstrapperUX.Models;
+using BootstrapperUX;
 using CommonUtils.OsCommandLine;
 using TorsaZo.Models;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 
 namespace TorsaZo
 {
-    public class MelsaLia : BootstrapperUX.UWDBootstrapper
+    public class MelsaLia : UWDBootstrapper
     {
         protected override void InitializeModel(CommandLineParser cmdParser)
         {

@@ -7,7 +7,6 @@ using System.IO;
 
 using BootstrapperUX;
 using BootstrapperUX.Models;
-using BootstrapperUX.Models.InstallerHandlers;
 using Torritix_CommonUtils;
 using Torritix_CommonUtils.Security;
 

@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using System.IO;
 
 
 
@@ -46,9 +47,9 @@ namespace BootstrapperUX.Models
 			try
 			{
 				regkey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-				subKey = regkey.OpenSubKey(System.IO.Path.GetDirectoryName(key), true);
+				subKey = regkey.OpenSubKey(Path.GetDirectoryName(key), true);
 
-				subKey.DeleteSubKey(System.IO.Path.GetFileName(key));
+				subKey.DeleteSubKey(Path.GetFileName(key));
 				Result=true;
 			}
 			catch (Exception ex)
